@@ -31,6 +31,15 @@ public class CommandTests {
     }
 
     [Fact]
+    public void NetworkContextListsTheLanButNotTheVpnOrLinkLocal() {
+        using (var netns = new Namespace()) {
+            string output;
+            Assert.Equal(0, Helper.Run(out output, netns.Name, "network-context"));
+            Assert.Equal("LAN 198.51.100.7/24\nLOCAL 198.51.100.7\nLAN 2001:db8:1::7/64\nLOCAL 2001:db8:1::7\nLOCAL 198.51.100.1\nLOCAL 2001:db8::53\nLOCAL 192.0.2.53\nLOCAL 192.0.2.54\n", output);
+        }
+    }
+
+    [Fact]
     public void OtherArgumentsExitTwo() {
         string output;
         Assert.Equal(2, Helper.Run(out output, null));

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
 using Xunit;
 
 static class Helper {
@@ -8,12 +10,9 @@ static class Helper {
 
     // Starts Native.exe under mono as the client does, inside the network namespace when one is named.
     public static Process Start(string netns, params string[] args) {
-        var info = new ProcessStartInfo(netns == null ? "mono" : "ip") { RedirectStandardInput = true, RedirectStandardOutput = true };
-        if (netns != null) {
-            foreach (var word in new[] { "netns", "exec", netns, "mono" }) info.ArgumentList.Add(word);
-        }
-        info.ArgumentList.Add(Path.Combine(Folder, "Native.exe"));
-        foreach (var arg in args) info.ArgumentList.Add(arg);
+        var words = netns == null ? new[] { "mono" } : new[] { "ip", "netns", "exec", netns, "mono" };
+        var info = new ProcessStartInfo(words[0], words.Skip(1).Append(Path.Combine(Folder, "Native.exe")).Concat(args));
+        info.RedirectStandardInput = info.RedirectStandardOutput = true;
         return Process.Start(info);
     }
 
@@ -33,15 +32,13 @@ static class Helper {
     public static int Run(out string output, string netns, params string[] args) {
         byte[] bytes;
         var code = Run(new byte[0], out bytes, netns, args);
-        output = System.Text.Encoding.UTF8.GetString(bytes);
+        output = Encoding.UTF8.GetString(bytes);
         return code;
     }
 
     // Runs a shell script with $0 set to name, failing the test when it fails.
     public static void Shell(string script, string name) {
-        var info = new ProcessStartInfo("sh");
-        foreach (var word in new[] { "-ec", script, name }) info.ArgumentList.Add(word);
-        using (var process = Process.Start(info)) {
+        using (var process = Process.Start("sh", new[] { "-ec", script, name })) {
             process.WaitForExit();
             Assert.Equal(0, process.ExitCode);
         }
